@@ -1,11 +1,9 @@
 using System;
 using System.Collections.Generic;
 using RALDARA.Utilities;
-using RALDARA.Utilities.StringEx;
 using RALDARA.Types;
 
 using RALDARA.Events;
-using RALDARA.Events.EventList;
 
 namespace LogUtils.Base
 {

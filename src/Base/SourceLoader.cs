@@ -1,12 +1,12 @@
 using System;
 
-using EIG;
-using EIG.Events;
-using EIG.Types;
-using EIG.Console;
-using EIG.Plugins;
-using EIG.Utilities;
-using EIG.Utilities.Collections;
+using RALDARA;
+using RALDARA.Events;
+using RALDARA.Types;
+using RALDARA.Console;
+using RALDARA.Plugins;
+using RALDARA.Utilities;
+using RALDARA.Utilities.Collections;
 
 namespace LogUtils.Base
 {
@@ -23,7 +23,7 @@ namespace LogUtils.Base
 		#endregion
 
 		#region Events
-		protected EIG.Events.Events _events;
+		protected RALDARA.Events.Events _events;
 		protected virtual void _OnRegisterEvents()
 		{
 		}

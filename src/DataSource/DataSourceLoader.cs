@@ -1,13 +1,13 @@
 using System;
 using System.Collections.Generic;
 
-using EIG;
-using EIG.Events;
-using EIG.Types;
-using EIG.Console;
-using EIG.Plugins;
-using EIG.Utilities;
-using EIG.Utilities.Collections;
+using RALDARA;
+using RALDARA.Events;
+using RALDARA.Types;
+using RALDARA.Console;
+using RALDARA.Plugins;
+using RALDARA.Utilities;
+using RALDARA.Utilities.Collections;
 
 using LogUtils.Base;
 using LogUtils.Base.Interfaces;

@@ -3,15 +3,15 @@ using System.Reflection;
 using System.Collections.Generic;
 using System.Data.OleDb;
 
-using EIG;
-using EIG.Console;
-using EIG.Plugins;
-using EIG.Types.Database;
-using EIG.UI;
-using EIG.Utilities;
-using EIG.Utilities.Collections;
-using EIG.Utilities.Conversion;
-using EIG.Utilities.Diagnostic;
+using RALDARA;
+using RALDARA.Console;
+using RALDARA.Plugins;
+using RALDARA.Types.Database;
+using RALDARA.UI;
+using RALDARA.Utilities;
+using RALDARA.Utilities.Collections;
+using RALDARA.Utilities.Conversion;
+using RALDARA.Utilities.Diagnostic;
 
 using LogUtils.Base;
 using LogUtils.DataSource.Logs;
@@ -970,7 +970,7 @@ namespace LogUtils.DataSource
             private WaveformEvent _get_prev_event(LogEventList list, Base.LogDescription item_desc)
             {
                 // find the last event in the list with the matching name
-                for (int i = list.Count - 1; i >= 0; i--)
+                for (int i = (int)list.Count - 1; i >= 0; i--)
                 {
                     if (list[i].Description.Name == item_desc.Name)
                         return (WaveformEvent)list[i];
@@ -1011,7 +1011,7 @@ namespace LogUtils.DataSource
                     for (int i = 0; i < records.Count; i++)
                     {
                         // Every entry must be a LogEvent; the cast throws otherwise.
-                        LogEvent item = (LogEvent)records[i];
+                        Base.LogEvent item = (Base.LogEvent)records[i];
 
                         _err = AddRecord(item);
                         if (_err <= 0)
@@ -1362,7 +1362,7 @@ namespace LogUtils.DataSource
             /// Unlike the private overloads, this one has no fallback for a missing table; an
             /// OleDbException from an insert reaches the caller.
             /// </summary>
-            public int AddRecord(LogEvent item)
+            public int AddRecord(Base.LogEvent item)
             {
                 ERROR_CODES result = ERROR_CODES.E_NOT_IMPLEMENTED;
 

@@ -1,13 +1,13 @@
 using System;
 
-using EIG;
-using EIG.Utilities;
-using EIG.Utilities.Collections;
-using EIG.Console;
-using EIG.Types.Database;
-using EIG.UI;
-using EIG.Plugins;
-using EIG.Events;
+using RALDARA;
+using RALDARA.Utilities;
+using RALDARA.Utilities.Collections;
+using RALDARA.Console;
+using RALDARA.Types.Database;
+using RALDARA.UI;
+using RALDARA.Plugins;
+using RALDARA.Events;
 
 using LogUtils.Base;
 
@@ -47,7 +47,7 @@ namespace LogUtils.DataSource.Logs
 		/// A non-null value also resets Progress to the internal event indicator, replacing any
 		/// indicator assigned through Progress. Null is ignored.
 		/// </summary>
-		public EIG.Events.Events TraceEvents
+		public RALDARA.Events.Events TraceEvents
 		{
 			get { return _event_progress.events; }
 			set

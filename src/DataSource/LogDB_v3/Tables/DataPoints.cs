@@ -2,9 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 
-using EIG;
-using EIG.Utilities;
-using EIG.Types.Database;
+using RALDARA;
+using RALDARA.Utilities;
+using RALDARA.Types.Database;
 
 namespace LogUtils.DataSource.LogDB_v3.Tables
 {

@@ -2,8 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 
-using EIG;
-using EIG.Types.Database;
+using RALDARA;
+using RALDARA.Types.Database;
 
 namespace LogUtils.DataSource.LogDB_v3.Tables
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using RALDARA.Types.Database;
 using RALDARA.Utilities;
-using RALDARA.Utilities.StringEx;
 using RALDARA.Types;
 using System.Data;
 using LogUtils.Base;

@@ -2,10 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 
-using EIG;
-using EIG.Utilities;
-using EIG.Types.Database;
-using EIG.Types.Collections;
+using RALDARA;
+using RALDARA.Utilities;
+using RALDARA.Types.Database;
+using RALDARA.Types.Collections;
 
 namespace LogUtils.DataSource.LogDB_v3.Tables
 {
