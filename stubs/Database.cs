@@ -247,9 +247,8 @@ namespace RALDARA.Types.Database
                     return command.ExecuteNonQuery();
                 }
             }
-            catch (SqliteException ex)
+            catch (SqliteException)
             {
-                ConsoleUtils.WriteError(ex.Message);
                 return (int)ERROR_CODES.DATABASE_ERROR;
             }
             finally

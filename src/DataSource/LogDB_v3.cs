@@ -1057,12 +1057,11 @@ namespace LogUtils.DataSource
 
                         DateTime _time = records.Keys[i];
 
-                        // Grouping compares only Hour and Day of month, so it depends on the keys
-                        // being sorted with one hour's timestamps next to each other. The key at i
-                        // always matches itself, so each pass takes at least one record and the
-                        // outer loop always advances.
+                        // Grouping compares the Hour and the Date, so one bundle is one hour of one
+                        // day. The key at i always matches itself, so each pass takes at least one
+                        // record and the outer loop always advances.
                         while (i < records.Count &&
-                            records.Keys[i].Hour == _time.Hour && records.Keys[i].Day == _time.Day)
+                            records.Keys[i].Hour == _time.Hour && records.Keys[i].Date == _time.Date)
                         {
                             hour_recs.Add(records.Values[i]);
                             hour_dates.Add(records.Keys[i]);
@@ -1202,12 +1201,12 @@ namespace LogUtils.DataSource
                     goto _DONE;
                 }
                 
-                // The positive result of the time index insert becomes the Index of every value
-                // row in this bundle.
-                int histlogtableid = _err;
+                // Each value row takes the Index of its own time's row in the time index table.
+                HistLogTimeIndex time_index = new HistLogTimeIndex(_database);
                 List<HistLog.Record> histlogrecs = new List<HistLog.Record>();
                 for (int i = 0; i < hour_recs.Count; i++)
                 {
+                    int histlogtableid = time_index.QueryRecord(table_id, _hour, hourrecs[i]._timestamp, hourrecs[i].ms).Index;
                     for (int j = 0; j < hour_recs[i].Count; j++)
                     {
                         int data_id = hour_recs[i].Keys[j];
@@ -1225,6 +1224,17 @@ namespace LogUtils.DataSource
                 {
                     result = (ERROR_CODES)_err;
                     ConsoleUtils.WriteError("Failed to create HistLog entry: " + _err);
+                    goto _DONE;
+                }
+
+                // mark the hour and count its value rows in the day's record
+                allrec.Hour[_hour] = true;
+                allrec.Recs[_hour] += histlogrecs.Count;
+                _err = alllogs.UpdateRecord(allrec);
+                if (_err <= 0)
+                {
+                    result = (ERROR_CODES)_err;
+                    ConsoleUtils.WriteError("Failed to update AllHistoricalLogs entry: " + _err);
                     goto _DONE;
                 }
 
@@ -1359,8 +1369,7 @@ namespace LogUtils.DataSource
             }
 
             /// <summary>
-            /// Unlike the private overloads, this one has no fallback for a missing table; an
-            /// OleDbException from an insert reaches the caller.
+            /// Like the private overloads, a missing table is created when an insert fails.
             /// </summary>
             public int AddRecord(Base.LogEvent item)
             {
@@ -1380,7 +1389,23 @@ namespace LogUtils.DataSource
                 {
                     // Try to insert a new AllLogs table
                     allrec = new AllHistoricalLogs.Record(item.Timestamp);
-                    _err = AllHistoricalLogs.InsertRecord(_database, allrec);
+                    try
+                    {
+                        _err = AllHistoricalLogs.InsertRecord(_database, allrec);
+                    }
+                    catch (OleDbException)
+                    {
+                        // likely the table doesn't exist, create it
+
+                        int _test = alllogs.QueryTable(DateTime.MinValue, new DateTime(3000, 1, 1));
+                        if (_test == 0)
+                        {
+                            // really doesn't exist
+                            AllHistoricalLogs.CreateTable(_database, true);
+                            _err = AllHistoricalLogs.InsertRecord(_database, allrec);
+                        }
+                    }
+
                     if (_err <= 0)
                     {
                         result = (ERROR_CODES)_err;
@@ -1417,7 +1442,25 @@ namespace LogUtils.DataSource
                 // now we have the right set of tables to insert w/ make a log
                 // add the log
                 HistLogTimeIndex.Record hourrec = new HistLogTimeIndex.Record(item.Timestamp);
-                _err = HistLogTimeIndex.InsertRecord(_database, table_id, _hour, hourrec);
+                try
+                {
+                    _err = HistLogTimeIndex.InsertRecord(_database, table_id, _hour, hourrec);
+                }
+                catch (OleDbException)
+                {
+                    // likely the table hasn't been created, create it
+                    HistLogTimeIndex hourtest = new HistLogTimeIndex(_database);
+                    int _test = hourtest.QueryTable(table_id, _hour);
+                    if (_test == 0)
+                    {
+                        // really doesn't exist
+                        HistLogTimeIndex.CreateTable(_database, table_id, _hour, true);
+                        HistLog.CreateTable(_database, table_id, _hour, false);
+
+                        _err = HistLogTimeIndex.InsertRecord(_database, table_id, _hour, hourrec);
+                    }
+                }
+
                 if (_err <= 0)
                 {
                     result = (ERROR_CODES)_err;
@@ -1453,6 +1496,17 @@ namespace LogUtils.DataSource
                         ConsoleUtils.WriteError("Failed to create HistLog entry: " + _err);
                         goto _DONE;
                     }
+                }
+
+                // mark the hour and count its value rows in the day's record
+                allrec.Hour[_hour] = true;
+                allrec.Recs[_hour] += item.Description.Count;
+                _err = alllogs.UpdateRecord(allrec);
+                if (_err <= 0)
+                {
+                    result = (ERROR_CODES)_err;
+                    ConsoleUtils.WriteError("Failed to update AllHistoricalLogs entry: " + _err);
+                    goto _DONE;
                 }
 
                 result = ERROR_CODES.SUCCESS;
