@@ -378,12 +378,48 @@ namespace LogUtils.Base
         {
             LogEventList retlist = new LogEventList();
 
-            LogDescription desc = new LogDescription();
-            for (int i = 0; i < items_types.Length; i++)
+            // As GetEventsList, but matching an item name of the description, ignoring case.
+            if (_descriptions != null && _items != null)
             {
+                //copy the descriptions holding one of the items
+                foreach (KeyValuePair<string, LogDescription> pair in _descriptions)
+                {
+                    if (_has_item(pair.Value, items_types))
+                    {
+                        retlist.AddDescription(pair.Key, pair.Value);
+                    }
+                }
+                //copy their events
+                for (int i = 0; i < _items.Count; i++)
+                {
+                    if (_has_item(_items.Values[i].Description, items_types))
+                    {
+                        retlist.AddEvent(_items.Values[i]);
+                    }
+                }
+                //assign settings
+                retlist._settings = this._settings;
             }
 
             return retlist;
+        }
+
+        /// <summary>
+        /// true when one of the description's items is named as one of items_types, ignoring case
+        /// </summary>
+        private static bool _has_item(LogDescription desc, string[] items_types)
+        {
+            for (int i = 0; i < items_types.Length; i++)
+            {
+                for (int j = 0; j < desc.Count; j++)
+                {
+                    if (desc[j].name.Equals(items_types[i], StringComparison.InvariantCultureIgnoreCase))
+                    {
+                        return true;
+                    }
+                }
+            }
+            return false;
         }
 
         /// <summary>
