@@ -38,10 +38,9 @@ namespace LogUtils.DataSource.Logs.Waveform
         /// <returns></returns>
         public DateTime GetTimeOfSample(int index)
         {
-            // sample_length is used as milliseconds per sample, so index 10 with 0.5 gives the
-            // first time plus 5 ms. AddMilliseconds on .NET Framework rounds to a whole
-            // millisecond.
-            DateTime return_value = this.time_first_sample.AddMilliseconds(index * this.sample_length);
+            // sample_length is seconds per sample, so index 10 with 0.5 gives the first time plus
+            // 5 s.
+            DateTime return_value = this.time_first_sample.AddSeconds(index * this.sample_length);
             return return_value;
         }
         /// <summary>
@@ -149,11 +148,13 @@ namespace LogUtils.DataSource.Logs.Waveform
                 }
                 #endregion
                 if (grace > 10) grace = 10;
+                last_sample = tmp_sample;
             }
-            real_rms = Math.Sqrt(tmp_total_for_rms);
+            real_rms = Math.Sqrt(tmp_total_for_rms / this.sample_count);
+            // Two zero crossings a cycle, over the capture's length in seconds.
             this.frequency_computed =
-                (this.sample_count * this.sample_length) /
-                this.zero_crossings;
+                (this.zero_crossings / 2.0) /
+                (this.sample_count * this.sample_length);
             this.rms_computed = real_rms;
             #endregion
         }
