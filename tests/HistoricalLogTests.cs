@@ -1,24 +1,28 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using LogUtils.Base;
 using LogUtils.DataSource;
 using LogUtils.DataSource.LogDB_v3;
+using LogUtils.DataSource.Logs;
+using RALDARA.Utilities;
 using RALDARA.UI;
 using RALDARA.Utilities.Collections;
 
 namespace LogUtilsLib.Tests
 {
-    // jobs 5 and 1: historical records written by LogDB_v3 read back through the plug-in
+    // jobs 5, 1, 2 and 7: historical records written by LogDB_v3 read back through the plug-in
     public class HistoricalLogTests
     {
         static readonly DateTime Day = new DateTime(2026, 12, 14);
 
         /// <summary>Loads through DataSourceLoader around a LogDB_v3, as the host does.</summary>
-        public static int Import(string parameters, out LogEventList events, RALDARA.Events.Events trace = null)
+        public static int Import(string parameters, out LogEventList events, List<string> posts = null, LogDB_v3 source = null)
         {
-            DataSourceLoader loader = new DataSourceLoader(new LogDB_v3());
-            loader.events = trace ?? new RALDARA.Events.Events();
+            DataSourceLoader loader = new DataSourceLoader(source ?? new LogDB_v3());
+            loader.events = TestDatabase.Recorder(posts ?? new List<string>());
             loader.Init(null);
             loader.LoadFile("", parameters);
             return loader.CreateLogEventList(out events);
@@ -82,6 +86,113 @@ namespace LogUtilsLib.Tests
                 Assert.Equal(2, Import("<filename=" + t.FileName + "><filter.time.start=2027-01-15>", out events));
                 Assert.Equal(new[] { (new DateTime(2027, 1, 15, 3, 0, 0), "dataid.1", 0.5),
                     (new DateTime(2027, 1, 15, 3, 0, 0), "dataid.2", 30.0) }, Values(events));
+            }
+        }
+
+        [Fact]
+        public void ImportPostsProgressToTheHost()
+        {
+            using (TestDatabase t = new TestDatabase())
+            {
+                Write(t.FileName);
+                List<string> posts = new List<string>();
+                LogEventList events;
+                Assert.Equal(8, Import("<filename=" + t.FileName + "><filter.time.start=2026-12-14 11:00>", out events, posts));
+
+                Assert.Equal("source.start Loading Historical Events", posts.First());
+                Assert.Contains("source.info 8 possible records found.", posts);
+                Assert.Contains("source.value progress.max 8", posts);
+                Assert.Contains("source.value progress.current 7", posts);
+                Assert.Contains(posts, p => p.StartsWith("source.value time.remaining"));
+                Assert.Equal("source.stop ", posts.Last());
+            }
+        }
+
+        [Fact]
+        public void FailedImportsGiveNegativeCodes()
+        {
+            using (TestDatabase t = new TestDatabase())
+            {
+                Write(t.FileName);
+                LogEventList events;
+                Assert.Equal((int)ERROR_CODES.E_LOG_NO_DATA, Import("<filename=" + t.FileName + "><filter.time.start=2026-12-01>"
+                    + "<filter.time.end=2026-12-12 23:00>", out events));
+                Assert.Null(events);
+
+                StringWriter errors = new StringWriter();
+                TextWriter stderr = Console.Error;
+                Console.SetError(errors);
+                try
+                {
+                    Assert.Equal((int)ERROR_CODES.E_DB_CONNECTION_FAILED, Import("<filter.time.start=2026-12-14>", out events));
+                    Assert.Equal((int)ERROR_CODES.E_DB_CONNECTION_FAILED, Import("<filename=" + Path.Combine(t.Folder, "none", "log.db") + ">", out events));
+                }
+                finally
+                {
+                    Console.SetError(stderr);
+                }
+                Assert.Equal(2, errors.ToString().Split('\n').Count(l => l.StartsWith("Failed to connect to LogDb_v3 database")));
+            }
+        }
+
+        [Fact]
+        public void HoursOverlappingTheRangeCountAsPossibleRecords()
+        {
+            using (TestDatabase t = new TestDatabase())
+            {
+                Write(t.FileName);
+                // hour 10 holds 6 value rows, hour 11 holds 4
+                foreach (var range in new[] { ("10:20", "10:40", 6), ("10:30", "11:00", 10), ("11:00", "11:30", 4), ("09:00", "10:00", 6), ("11:59:59", "13:00", 4) })
+                {
+                    List<string> posts = new List<string>();
+                    LogEventList events;
+                    Import("<filename=" + t.FileName + "><filter.time.start=2026-12-14 " + range.Item1 + "><filter.time.end=2026-12-14 " + range.Item2 + ">", out events, posts);
+                    Assert.Contains("source.value progress.max " + range.Item3, posts);
+                }
+            }
+        }
+
+        [Fact]
+        public void TooManyRecordsStopTheImportUnlessTheRangeIsUnderTwoHours()
+        {
+            using (TestDatabase t = new TestDatabase())
+            {
+                Write(t.FileName);
+                string day = "<filename=" + t.FileName + "><filter.time.start=2026-12-14 10:00><filter.time.end=2026-12-14 ";
+                LogEventList events;
+                Assert.Equal((int)ERROR_CODES.E_FILTER_TOO_MANY_RECORDS, Import(day + "12:00>", out events, null, new LogDB_v3() { MAX_RECORDS_NO_CHANNELS = 9 }));
+                Assert.Equal(10, Import(day + "11:59:59>", out events, null, new LogDB_v3() { MAX_RECORDS_NO_CHANNELS = 9 }));
+                Assert.Equal(10, Import(day + "12:00>", out events, null, new LogDB_v3() { MAX_RECORDS_NO_CHANNELS = 9, UseMaxRecordsImport = false }));
+                // the cap is shared among the chosen items: 19 / 2 gives 9
+                Assert.Equal((int)ERROR_CODES.E_FILTER_TOO_MANY_RECORDS, Import(day + "12:00><filter.items=dataid.1;dataid.2>", out events, null, new LogDB_v3() { MAX_RECORDS_IMPORT = 19 }));
+                Assert.Equal(10, Import(day + "12:00><filter.items=dataid.1;dataid.2>", out events, null, new LogDB_v3() { MAX_RECORDS_IMPORT = 20 }));
+            }
+        }
+
+        [Fact]
+        public void GetHistoricalEventsReportsTheTimings()
+        {
+            using (TestDatabase t = new TestDatabase())
+            {
+                Write(t.FileName);
+                List<string> posts = new List<string>();
+                RALDARA.Events.Events trace = TestDatabase.Recorder(posts);
+                trace.AddEvent("source.info", "info");
+                LogDB_v3 log = new LogDB_v3();
+                log.Init(new StringBag("[filename=" + t.FileName + "]"));
+                log.TraceEvents = trace;
+
+                Assert.Equal(10, log.GetHistoricalEvents(new LogEventFilter() { time_end = Day.AddDays(1) }).Count);
+
+                List<string> report = posts.SkipWhile(p => p != "source.info Convert statistics:").ToList();
+                string[] headings = { "Process Day:", "Process Hour:", "Process Request:", "Query Table:", "Db Query:", "Db Query Build:", "Db Query Fill:" };
+                Assert.Equal(headings.Select(h => "source.info   " + h), report.Where(p => p.EndsWith(":") && p != report[0]));
+                // one timing a day (2 days), an hour (2 hours) and a request
+                for (int i = 0; i < 3; i++)
+                {
+                    int at = report.IndexOf("source.info   " + headings[i]);
+                    Assert.Equal(new[] { 2, 2, 1 }[i], report.Skip(at + 1).TakeWhile(p => Regex.IsMatch(p, @"^source\.info     \d+\.\d{3}$")).Count());
+                }
             }
         }
     }

@@ -46,5 +46,41 @@ namespace LogUtilsLib.Tests
                 Assert.Equal(0UL, rollover);
             }
         }
+
+        [Fact]
+        public void RolloverFollowsDigitsUnitsAndDecimals()
+        {
+            using (TestDatabase t = new TestDatabase())
+            {
+                t.Table("AllProfiles", "ProfileIndex INT");
+                ScaledFormats.CreateTable(t.Db, false);
+                LogDB_v3 log = new LogDB_v3(t.Db);
+                ulong rollover;
+                Assert.Equal(0, log.GetRollover(200001, out rollover));
+
+                // (digits, units, decimals) and the power of ten; values out of range keep 5 digits,
+                // unit 1 and no decimals
+                int profile = 0;
+                foreach (var c in new[] { (0, 0, 0, 5), (3, 2, 0, 14), (2, 0, 6, 1), (9, 9, 9, 6), (1, -1, -1, 7) })
+                {
+                    t.Row("AllProfiles", "ProfileIndex", ++profile);
+                    ScaledFormats.InsertRecord(t.Db, new ScaledFormats.Record() { ProfileIndex = profile, Digits = c.Item1, Units = c.Item2, Decimals = c.Item3 });
+                    Assert.Equal(1, log.GetRollover(300000, out rollover));
+                    Assert.Equal((ulong)System.Math.Pow(10, c.Item4), rollover);
+                }
+            }
+        }
+
+        [Fact]
+        public void QueriesWithoutAConnectionFail()
+        {
+            LogDB_v3 log = new LogDB_v3(new RALDARA.Types.Database.DatabaseWrapper());
+            string text;
+            ulong rollover;
+            Assert.Equal((int)ERROR_CODES.E_DB_CONNECTION_FAILED, log.QuerySerialNumber(out text));
+            Assert.Equal((int)ERROR_CODES.E_DB_CONNECTION_FAILED, log.QueryMeterType(out text));
+            Assert.Equal((int)ERROR_CODES.E_DB_CONNECTION_FAILED, log.QueryItemsList(new List<int>()));
+            Assert.Equal((int)ERROR_CODES.E_DB_CONNECTION_FAILED, log.GetRollover(200001, out rollover));
+        }
     }
 }

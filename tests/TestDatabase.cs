@@ -48,6 +48,14 @@ namespace LogUtilsLib.Tests
                 "HardwareName", "Meter " + serial, "TimeZone", "UTC", "HardwareTypeName", type_name, "VSwitch", 0);
         }
 
+        /// <summary>Events that note each post as "name desc data".</summary>
+        public static RALDARA.Events.Events Recorder(List<string> posts)
+        {
+            RALDARA.Events.Events events = new RALDARA.Events.Events();
+            events.Posted += (name, kind, desc, data) => posts.Add(name + " " + desc + (data == null ? "" : " " + data));
+            return events;
+        }
+
         public void Dispose()
         {
             Microsoft.Data.Sqlite.SqliteConnection.ClearAllPools();
