@@ -44,6 +44,12 @@ namespace LogUtilsLib.Tests
                 Assert.Equal(10000000UL, rollover);
                 Assert.Equal((int)ERROR_CODES.E_HANDLER_UNKNOWN, log.GetRollover(200000, out rollover));
                 Assert.Equal(0UL, rollover);
+
+                // a data source given only the file name connects on the first query
+                LogDB_v3 named = new LogDB_v3();
+                named.Init(new RALDARA.Utilities.Collections.StringBag("[filename=" + t.FileName + "]"));
+                Assert.Equal(1, named.QuerySerialNumber(out serial));
+                Assert.Equal("B200", serial);
             }
         }
 

@@ -60,7 +60,7 @@ namespace LogUtils.DataSource
                 ERROR_CODES result = ERROR_CODES.E_NOT_IMPLEMENTED;
 
                 int _err = 0;
-                if (_database.EnsureConnected() > 0)
+                if (_EnsureConnected() > 0)
                 {
 
                     DataPoints _datapoints = new DataPoints(_database);
@@ -95,7 +95,7 @@ namespace LogUtils.DataSource
                 ERROR_CODES result = ERROR_CODES.E_NOT_IMPLEMENTED;
 
                 int _err = 0;
-                if (_database.EnsureConnected() > 0)
+                if (_EnsureConnected() > 0)
                 {
 
                     DeviceInformation _device_info = new DeviceInformation(_database);
@@ -124,7 +124,7 @@ namespace LogUtils.DataSource
                 ERROR_CODES result = ERROR_CODES.E_NOT_IMPLEMENTED;
 
                 int _err = 0;
-                if (_database.EnsureConnected() > 0)
+                if (_EnsureConnected() > 0)
                 {
 
                     ScaledFormats _sf = new ScaledFormats(_database);
@@ -200,7 +200,7 @@ namespace LogUtils.DataSource
                 ERROR_CODES result = ERROR_CODES.E_NOT_IMPLEMENTED;
 
                 int _err = 0;
-                if (_database.EnsureConnected() > 0)
+                if (_EnsureConnected() > 0)
                 {
 
                     DeviceInformation _device_info = new DeviceInformation(_database);
