@@ -78,10 +78,12 @@ namespace LogUtilsLib.Tests
                 Assert.Equal(18, Import("<filename=" + t.FileName + ">", out events));
                 Assert.Equal(records.SelectMany(r => r.Value.Select(v => (r.Key, "dataid." + v.Key, v.Value))), Values(events));
 
-                Assert.Equal(3, Import("<filename=" + t.FileName + "><filter.time.start=2026-12-14 10:15:00>"
-                    + "<filter.time.end=2026-12-14 11:00:00><filter.items=dataid.2>", out events));
+                string range = "<filename=" + t.FileName + "><filter.time.start=2026-12-14 10:15:00>"
+                    + "<filter.time.end=2026-12-14 11:00:00><filter.items=dataid.2>";
+                Assert.Equal(3, Import(range, out events));
                 Assert.Equal(new[] { (Day.AddHours(10.25).AddMilliseconds(250), "dataid.2", 100.0),
                     (Day.AddHours(10.5), "dataid.2", 100.0), (Day.AddHours(11), "dataid.2", 110.0) }, Values(events));
+                Assert.Equal(3, TestDatabase.DayFirst(() => Import(range, out events)));
 
                 Assert.Equal(2, Import("<filename=" + t.FileName + "><filter.time.start=2027-01-15>", out events));
                 Assert.Equal(new[] { (new DateTime(2027, 1, 15, 3, 0, 0), "dataid.1", 0.5),
@@ -116,7 +118,7 @@ namespace LogUtilsLib.Tests
                 Write(t.FileName);
                 LogEventList events;
                 Assert.Equal((int)ERROR_CODES.E_LOG_NO_DATA, Import("<filename=" + t.FileName + "><filter.time.start=2026-12-01>"
-                    + "<filter.time.end=2026-12-12 23:00>", out events));
+                    + "<filter.time.end=2026-12-13 23:00>", out events));
                 Assert.Null(events);
 
                 StringWriter errors = new StringWriter();

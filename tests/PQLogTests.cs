@@ -37,6 +37,7 @@ namespace LogUtilsLib.Tests
                 LogEventList events = log.GetEvents(new LogEventFilter() { log_type = LogEventType.PQ });
 
                 Assert.Equal(5, events.Count);
+                Assert.Equal(5, TestDatabase.DayFirst(() => log.GetEvents(new LogEventFilter() { log_type = LogEventType.PQ })).Count);
                 Assert.Equal("P100", events.Settings.SerialNumber);
                 PQEvent first = (PQEvent)events[0];
                 Assert.Equal(day.AddHours(9).AddMilliseconds(250.5), first.Timestamp);

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using RALDARA.Types.Database;
@@ -54,6 +55,21 @@ namespace LogUtilsLib.Tests
             RALDARA.Events.Events events = new RALDARA.Events.Events();
             events.Posted += (name, kind, desc, data) => posts.Add(name + " " + desc + (data == null ? "" : " " + data));
             return events;
+        }
+
+        /// <summary>Runs f under a culture that writes dates day first.</summary>
+        public static T DayFirst<T>(Func<T> f)
+        {
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("en-GB");
+            try
+            {
+                return f();
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
 
         public void Dispose()

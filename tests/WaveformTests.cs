@@ -127,6 +127,7 @@ namespace LogUtilsLib.Tests
                 LogEventList events = Import(t);
 
                 Assert.Equal(6, events.Count);
+                Assert.Equal(6, TestDatabase.DayFirst(() => Import(t)).Count);
                 Assert.Equal(new[] { "wave.Ia", "wave.Va", "wave.Vb" }, events.EventTypes);
                 Assert.Equal("W100", events.Settings.SerialNumber);
                 Assert.Equal("Meter W100", events.Settings.MeterDesignation);

@@ -145,11 +145,10 @@ namespace LogUtils.DataSource.LogDB_v3.Tables
         {
             DataResults results;
             string column = USE_REAL_COL_NAMES ? "Date_Time" : "[Date/Time]";
-            // The end is widened to the midnight after end_time's day so that whole day is
-            // covered. For example, start at day D 15:00 and end at day D+2 08:00 queries from D
-            // 00:00 to D+3 00:00. BETWEEN includes both ends, so a row stamped at that closing
-            // midnight is returned too.
-            results = _database.Query("AllHistoricalLogs", "*", column + " BETWEEN #" + start_time.Date + "# AND #" + end_time.Date.AddDays(1) + "#");
+            // Each day's row is stamped at its midnight, so the days are compared: start at day D
+            // 15:00 and end at day D+2 08:00 queries from D 00:00 to D+2 00:00, both ends included.
+            results = _database.Query("AllHistoricalLogs", "*", column + " BETWEEN " + DatabaseUtils.DateTimeToString(start_time.Date, _database.DatabaseType)
+                + " AND " + DatabaseUtils.DateTimeToString(end_time.Date, _database.DatabaseType));
             if (results != null)
             {
                 DataRowCollection rows = results.Rows;

@@ -22,9 +22,9 @@ namespace LogUtils.DataSource.LogDB_v3.Tables
 
         public int QueryTable(DateTime start_time, DateTime end_time)
         {
-            // BETWEEN includes both ends. The dates are put into the filter text as
-            // DateTime.ToString() gives them.
-            DataResults results = _database.Query("AllPQLogs", "*", "[Date/Time] BETWEEN #" + start_time + "# AND #" + end_time + "#");
+            // BETWEEN includes both ends.
+            DataResults results = _database.Query("AllPQLogs", "*", "[Date/Time] BETWEEN " + DatabaseUtils.DateTimeToString(start_time, _database.DatabaseType)
+                + " AND " + DatabaseUtils.DateTimeToString(end_time, _database.DatabaseType));
             if (results != null)
             {
                 System.Data.DataRowCollection rows = results.Rows;

@@ -80,7 +80,8 @@ namespace LogUtils.DataSource.LogDB_v3.Tables
             DataResults results;
             // Unlike AllHistoricalLogs, start and end keep their time of day and are not widened
             // to whole days. BETWEEN includes both ends.
-            results = _database.Query("AllWaveformLogs", "*", "[Date/Time] BETWEEN #" + start_time + "# AND #" + end_time + "#");
+            results = _database.Query("AllWaveformLogs", "*", "[Date/Time] BETWEEN " + DatabaseUtils.DateTimeToString(start_time, _database.DatabaseType)
+                + " AND " + DatabaseUtils.DateTimeToString(end_time, _database.DatabaseType));
             if (results != null)
             {
                 DataRowCollection rows = results.Rows;

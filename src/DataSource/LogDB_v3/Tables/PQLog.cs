@@ -48,7 +48,8 @@ namespace LogUtils.DataSource.LogDB_v3.Tables
             // The filter tests the stored StartDate/Time, but records are keyed by
             // StartTimeComputed. A row at end_time with a nonzero Startms is included even though
             // its key lies after end_time.
-            DataResults results = _database.Query(TABLE_NAME + day_index, "*", "[StartDate/Time] BETWEEN #" + start_time + "# AND #" + end_time + "#");
+            DataResults results = _database.Query(TABLE_NAME + day_index, "*", "[StartDate/Time] BETWEEN " + DatabaseUtils.DateTimeToString(start_time, _database.DatabaseType)
+                + " AND " + DatabaseUtils.DateTimeToString(end_time, _database.DatabaseType));
             if (results != null)
             {
                 System.Data.DataRowCollection rows = results.Rows;

@@ -65,8 +65,7 @@ namespace LogUtils.DataSource.LogDB_v3.Tables
         }
         /// <summary>
         /// Like the query above, but limited to rows whose Date/Time lies between the two times,
-        /// both ends included. The times are written with their default ToString format inside #
-        /// date delimiters. Returns the total count, including records from earlier queries.
+        /// both ends included. Returns the total count, including records from earlier queries.
         /// </summary>
         public int QueryTable(int day_index, DateTime start_time, DateTime end_time)
         {
@@ -74,7 +73,8 @@ namespace LogUtils.DataSource.LogDB_v3.Tables
             DataResults data_results = _database.Query(
                 "WaveformLog_" + day_index,
                 "*",
-                "[Date/Time] BETWEEN #" + start_time + "# AND #" + end_time + "#");
+                "[Date/Time] BETWEEN " + DatabaseUtils.DateTimeToString(start_time, _database.DatabaseType)
+                + " AND " + DatabaseUtils.DateTimeToString(end_time, _database.DatabaseType));
 
             // Parse results if existing
             if (data_results != null)
