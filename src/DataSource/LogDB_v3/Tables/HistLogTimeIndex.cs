@@ -188,7 +188,7 @@ namespace LogUtils.DataSource.LogDB_v3.Tables
 				}
 				rc = (ERROR_CODES)db.Insert(
 					("HistLogTimeIndex_" + day_index + "_" + hour_index),
-                    (HistLog.USE_REAL_COL_NAMES ? "Date_TimeIndex" : "Date/TimeIndex") + "=-1",
+                    (HistLogTimeIndex.USE_REAL_COL_NAMES ? "Date_TimeIndex" : "Date/TimeIndex") + "=-1",
 					fields
 					);
 				return (int)rc;

@@ -64,35 +64,37 @@ namespace LogUtils.DataSource.LogDB_v3.Tables
         }
 
         /// <summary>
-        /// The existing table is dropped first only when delete_table is true. The FAILED starting
-        /// value is never returned; the result is always SUCCESS.
+        /// Creates the table of the given day, which QueryTable reads. The existing table is
+        /// dropped first only when delete_table is true. The FAILED starting value is never
+        /// returned; the result is always SUCCESS.
         /// </summary>
-        public static int CreateTable(DatabaseWrapper db, bool delete_table)
+        public static int CreateTable(DatabaseWrapper db, int day_index, bool delete_table)
         {
-            string table_name = PQLog.TABLE_NAME;
+            string table_name = PQLog.TABLE_NAME + day_index;
             RALDARA.Utilities.ERROR_CODES retVal = RALDARA.Utilities.ERROR_CODES.FAILED;
 
             List<DB_Field> fields = new List<DB_Field>();
             fields.Add(new DB_Field { name = "INDEX", type_str = "INT" });
-            fields.Add(new DB_Field { name = "CHANNELID", type_str = "INT" });
+            fields.Add(new DB_Field { name = "CHANNELID", type_str = "SHORT" });
             fields.Add(new DB_Field { name = "CHANNELNAME", type_str = "TEXT" });
-            fields.Add(new DB_Field { name = "CONDITIONCODE", type_str = "TEXT" });
+            fields.Add(new DB_Field { name = "CONDITIONCODE", type_str = "SHORT" });
             fields.Add(new DB_Field { name = "CONDITIONNAME", type_str = "TEXT" });
             fields.Add(new DB_Field { name = "DURATION", type_str = "DOUBLE" });
-            fields.Add(new DB_Field { name = "EDTMODE", type_str = "DOUBLE" });
-            // Names containing a slash are bracketed for SQL here, while the DataRow accessors
-            // below use them without brackets.
+            fields.Add(new DB_Field { name = "EDTMODE", type_str = "SHORT" });
+            // Names containing a slash or % are bracketed for SQL here, while the DataRow
+            // accessors below use them without brackets. The columns that the record holds as
+            // short are SHORT, so the row constructor's (short) casts hold.
             fields.Add(new DB_Field { name = "[EndDate/Time]", type_str = "DATETIME" });
             fields.Add(new DB_Field { name = "ENDMS", type_str = "DOUBLE" });
-            fields.Add(new DB_Field { name = "ESAMPLE", type_str = "DATETIME" });
-            fields.Add(new DB_Field { name = "EWNUMBER", type_str = "DATETIME" });
-            fields.Add(new DB_Field { name = "PQPERCENT", type_str = "DOUBLE" });
+            fields.Add(new DB_Field { name = "ESAMPLE", type_str = "SHORT" });
+            fields.Add(new DB_Field { name = "EWNUMBER", type_str = "SHORT" });
+            fields.Add(new DB_Field { name = "[PQ%]", type_str = "DOUBLE" });
             fields.Add(new DB_Field { name = "PQVALUE", type_str = "DOUBLE" });
-            fields.Add(new DB_Field { name = "SDTMODE", type_str = "DOUBLE" });
-            fields.Add(new DB_Field { name = "SSAMPLE", type_str = "DOUBLE" });
+            fields.Add(new DB_Field { name = "SDTMODE", type_str = "SHORT" });
+            fields.Add(new DB_Field { name = "SSAMPLE", type_str = "SHORT" });
             fields.Add(new DB_Field { name = "[StartDate/Time]", type_str = "DATETIME" });
             fields.Add(new DB_Field { name = "STARTMS", type_str = "DOUBLE" });
-            fields.Add(new DB_Field { name = "SWNUMBER", type_str = "DOUBLE" });
+            fields.Add(new DB_Field { name = "SWNUMBER", type_str = "SHORT" });
             fields.Add(new DB_Field { name = "WAVEFORMLINK", type_str = "BIT" });
 
             if (delete_table)
