@@ -553,8 +553,8 @@ namespace LogUtils.Base
                     }
                 }
 
-                //calculate the average:
-                average = sum / count;
+                //calculate the average; it stays 0 when no event matches
+                if (count > 0) average = sum / count;
             }
 
             return average;

@@ -98,6 +98,8 @@ namespace LogUtils.DataSource
 		public override int LoadFile(string filename)
 		{
 			ERROR_CODES error = ERROR_CODES.GENERIC_ERROR;
+			if (this.DataSource == null)
+				return (int)ERROR_CODES.MULTIIMPORTER_START_ERROR;
 			DataSource.Init(this._parameters);
 			error = ERROR_CODES.OK;
 			return (int)error;

@@ -732,13 +732,10 @@ namespace LogUtils.DataSource
                         Base.LogDescription _ldes = event_list.Descriptions.Values[i];
                         if (_ldes.Name.StartsWith("dataid."))
                         {
-                            // Names without the "dataid." prefix are keyed as 0. SortedList.Add
-                            // throws on a duplicate key, and that exception reaches the caller's
-                            // catch, which ends the load.
+                            // Only names with the "dataid." prefix are looked up by their data id.
                             _did = (int)util.Val(_ldes.Name.Substring("dataid.".Length));
+                            _items_lookup.Add(_did, _ldes);
                         }
-
-                        _items_lookup.Add(_did, _ldes);
                     }
                 }
 

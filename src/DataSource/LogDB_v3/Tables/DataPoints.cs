@@ -66,6 +66,7 @@ namespace LogUtils.DataSource.LogDB_v3.Tables
 			}
 			else
 				error = ERROR_CODES.DATABASE_ERROR;
+			if (rs != null) rs.Dispose();
 			return (int)error;
 		}
 

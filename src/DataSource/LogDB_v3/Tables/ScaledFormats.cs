@@ -81,8 +81,10 @@ namespace LogUtils.DataSource.LogDB_v3.Tables
 			if ((rs != null) && (rs.Count > 0))
 			{
 				curr_profile_index = DatabaseUtils.GetInt(rs[0, "ProfileIndex"]);
+				rs.Dispose();
 				return this.QueryTable(curr_profile_index);
 			}
+			if (rs != null) rs.Dispose();
 			return 0;
 		}
 
