@@ -5,7 +5,7 @@ using RALDARA.Utilities.Collections;
 
 namespace LogUtilsLib.Tests
 {
-    // jobs 11 and 12: the filter read from parameters, and the time utilities
+    // the filter read from parameters, and the time utilities
     public class FilterAndTimeTests
     {
         [Fact]

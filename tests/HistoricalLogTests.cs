@@ -13,7 +13,7 @@ using RALDARA.Utilities.Collections;
 
 namespace LogUtilsLib.Tests
 {
-    // jobs 5, 1, 2 and 7: historical records written by LogDB_v3 read back through the plug-in
+    // historical records written by LogDB_v3 read back through the plug-in
     public class HistoricalLogTests
     {
         static readonly DateTime Day = new DateTime(2026, 12, 14);

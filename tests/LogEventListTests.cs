@@ -8,7 +8,7 @@ using RALDARA.Utilities;
 
 namespace LogUtilsLib.Tests
 {
-    // job 8: event lists holding several event types
+    // event lists holding several event types
     public class LogEventListTests
     {
         static readonly DateTime T0 = new DateTime(2026, 12, 14, 10, 0, 0);

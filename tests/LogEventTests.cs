@@ -6,7 +6,7 @@ using SourceHistLogEvent = LogUtils.DataSource.Logs.Historical.HistLogEvent;
 
 namespace LogUtilsLib.Tests
 {
-    // job 9: events and their descriptions
+    // events and their descriptions
     public class LogEventTests
     {
         [Fact]

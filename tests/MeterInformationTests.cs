@@ -5,7 +5,7 @@ using RALDARA.Utilities;
 
 namespace LogUtilsLib.Tests
 {
-    // job 6: meter information from a connected database
+    // meter information from a connected database
     public class MeterInformationTests
     {
         [Fact]

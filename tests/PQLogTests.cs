@@ -8,7 +8,7 @@ using RALDARA.Utilities.Collections;
 
 namespace LogUtilsLib.Tests
 {
-    // job 4: the PQ log import
+    // the PQ log import
     public class PQLogTests
     {
         [Fact]

@@ -6,7 +6,7 @@ using RALDARA.App;
 
 namespace LogUtilsLib.Tests
 {
-    // jobs 14 and 15: what the host reads of the plug-in
+    // what the host reads of the plug-in
     public class PluginTests
     {
         [Fact]

@@ -4,7 +4,7 @@ using LogUtils.DataSource.LogDB_v3.Tables;
 
 namespace LogUtilsLib.Tests
 {
-    // job 13: the public table helpers
+    // the public table helpers
     public class TableHelperTests
     {
         static readonly DateTime T0 = new DateTime(2026, 12, 14, 14, 0, 5, 250);

@@ -9,7 +9,7 @@ using RALDARA.Utilities.Collections;
 
 namespace LogUtilsLib.Tests
 {
-    // jobs 10 and 3: waveform samples and the waveform import
+    // waveform samples and the waveform import
     public class WaveformTests
     {
         /// <summary>cycles of a 60 Hz cosine of amplitude 100 at 128 samples a cycle.</summary>
