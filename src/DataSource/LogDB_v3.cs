@@ -164,7 +164,7 @@ namespace LogUtils.DataSource
 
                             // Decimals outside 0..6 count as 0.
                             if (_r.Decimals >= 0 && _r.Decimals < 7)
-                                decimals = (int)_r.Decimals;
+                                decimals = _r.Decimals;
 
                             // A Digits value outside 0..3 keeps integer at 5, and a Units value
                             // outside 0..2 keeps units at 1, not at the native 0.
@@ -1007,8 +1007,7 @@ namespace LogUtils.DataSource
                 {
                     for (int i = 0; i < records.Count; i++)
                     {
-                        // Every entry must be a LogEvent; the cast throws otherwise.
-                        Base.LogEvent item = (Base.LogEvent)records[i];
+                        Base.LogEvent item = records[i];
 
                         _err = AddRecord(item);
                         if (_err <= 0)
@@ -1167,8 +1166,7 @@ namespace LogUtils.DataSource
                 List<HistLogTimeIndex.Record> hourrecs = new List<HistLogTimeIndex.Record>();
                 for (int j = 0; j < hour_dates.Count; j++)
                 {
-                    HistLogTimeIndex.Record temp1 = new HistLogTimeIndex.Record(hour_dates[j]);
-                    hourrecs.Add(temp1);
+                    hourrecs.Add(new HistLogTimeIndex.Record(hour_dates[j]));
                 }
                 try
                 {

@@ -197,7 +197,7 @@ namespace LogUtils.DataSource.LogDB_v3.Tables
         public int UpdateRecord(Record record)
         {
             DB_Field[] fields = record.GetFields();
-            int result = (int)_database.Update("AllHistoricalLogs", null, 0, fields);
+            int result = _database.Update("AllHistoricalLogs", null, 0, fields);
             return result;
         }
 
@@ -209,7 +209,7 @@ namespace LogUtils.DataSource.LogDB_v3.Tables
         public int InsertRecord(Record record)
         {
             // A result of zero or less is returned unchanged.
-            int result = (int)_database.Insert("AllHistoricalLogs", "[LogTablesIndex]=-1", record.GetFields());
+            int result = _database.Insert("AllHistoricalLogs", "[LogTablesIndex]=-1", record.GetFields());
             if (result > 0)
             {
                 // The new LogTablesIndex is found by looking the day back up, so this relies on
