@@ -228,8 +228,8 @@ namespace LogUtils.Base
         {
             get
             {
-                // An empty list reports DateTime(1, 1, 1), the same value as DateTime.MinValue.
-                DateTime firsttime = new DateTime(1, 1, 1);
+                // An empty list reports DateTime.MinValue.
+                DateTime firsttime = DateTime.MinValue;
                 if (_items != null && _items.Count > 0)
                 {
                     firsttime = _items[0].Timestamp;
@@ -245,7 +245,7 @@ namespace LogUtils.Base
         {
             get
             {
-                DateTime lasttime = new DateTime(1, 1, 1);
+                DateTime lasttime = DateTime.MinValue;
                 if (_items != null && _items.Count > 0)
                 {
                     lasttime = _items[_items.Count - 1].Timestamp;
@@ -829,10 +829,10 @@ namespace LogUtils.Base
             {
                 LogEventList next_item = split_list[i];
                 indexes.Add(0);
-                // Non-empty lists start at DateTime(1, 1, 1), below any real time, so each is
+                // Non-empty lists start at DateTime.MinValue, below any real time, so each is
                 // picked once before its next time is known. AddEvent keys by timestamp, so the
                 // stored order still follows time.
-                times.Add(new DateTime(1, 1, 1));
+                times.Add(DateTime.MinValue);
                 if (next_item._descriptions != null && next_item.Count > 0)
                 {
                     foreach (KeyValuePair<string, LogDescription> pair in next_item._descriptions)
@@ -933,7 +933,7 @@ namespace LogUtils.Base
             // index is a position in time order, as for this[int].
             _items.RemoveAt(index);
 
-            return 1;
+            return (int)ERROR_CODES.SUCCESS;
 
         }
 

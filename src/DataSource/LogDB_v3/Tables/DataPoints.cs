@@ -145,7 +145,7 @@ namespace LogUtils.DataSource.LogDB_v3.Tables
 			{
 				row["DataID"] = this.DataID;
 
-				return 1;
+				return (int)ERROR_CODES.SUCCESS;
 			}
 
 			public DB_Field[] GetFields()

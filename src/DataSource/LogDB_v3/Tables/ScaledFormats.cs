@@ -182,7 +182,7 @@ namespace LogUtils.DataSource.LogDB_v3.Tables
 				row["Units"] = this.Units;
 				row["Decimals"] = this.Decimals;
 
-				return 1;
+				return (int)ERROR_CODES.SUCCESS;
 			}
 
 			/// <summary>
