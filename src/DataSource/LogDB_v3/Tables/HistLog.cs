@@ -180,8 +180,8 @@ namespace LogUtils.DataSource.LogDB_v3.Tables
         {
             ERROR_CODES rc = ERROR_CODES.CANNOT_CONVERT;
 
-            HistLog hlto = new HistLog(db);
-            rc = (ERROR_CODES)hlto.InsertRecord(day_index, hour_index, record);
+            HistLog table = new HistLog(db);
+            rc = (ERROR_CODES)table.InsertRecord(day_index, hour_index, record);
 
             return (int)rc;
         }

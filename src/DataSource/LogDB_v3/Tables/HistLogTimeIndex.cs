@@ -174,8 +174,8 @@ namespace LogUtils.DataSource.LogDB_v3.Tables
             public static int InsertRecord(DatabaseWrapper db, int day_index, int hour_index, Record record)
             {
                 ERROR_CODES rc = ERROR_CODES.CANNOT_CONVERT;
-                HistLogTimeIndex hlto = new HistLogTimeIndex(db);
-                rc = (ERROR_CODES)hlto.InsertRecord(day_index, hour_index, record);
+                HistLogTimeIndex table = new HistLogTimeIndex(db);
+                rc = (ERROR_CODES)table.InsertRecord(day_index, hour_index, record);
                 return (int)rc;
             }
 			public static int InsertRecords(DatabaseWrapper db, int day_index, int hour_index, List<Record> records)

@@ -106,8 +106,8 @@ namespace LogUtils.DataSource.LogDB_v3.Tables
 		public static int InsertRecord(DatabaseWrapper db, Record record)
 		{
 			ERROR_CODES error = ERROR_CODES.GENERIC_ERROR;
-			ScaledFormats points = new ScaledFormats(db);
-			error = (ERROR_CODES)points.InsertRecord(record);
+			ScaledFormats formats = new ScaledFormats(db);
+			error = (ERROR_CODES)formats.InsertRecord(record);
 			return (int)error;
 		}
 
